@@ -126,8 +126,8 @@ namespace LANNOLOR.Services.Provider.Amelia
                 // Keys are trimmed and lower-cased, values only trimmed. A segment without '='
                 // fails on the index, and a repeated key makes ToDictionary throw, so both surface
                 // as ArgumentException. A trailing ';' yields an empty segment that also fails.
-                // Text after a second '=' in a value is dropped.
-                vars = connectionString.Split(';').ToDictionary(r => r.Split('=')[0].Trim().ToLower(), r => r.Split('=')[1].Trim());
+                // A value keeps every '=' after its key's own.
+                vars = connectionString.Split(';').ToDictionary(r => r.Split('=')[0].Trim().ToLower(), r => r.Split('=', 2)[1].Trim());
             }
             catch
             {
