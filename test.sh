@@ -12,7 +12,11 @@ if [ -n "$missing" ]; then
   apt-get update -q
   apt-get install -yq $missing
 fi
-pg_ctlcluster 15 main status >/dev/null || pg_ctlcluster 15 main start
+# A server killed with its session leaves pid and lock files that can stop a new start.
+if ! pg_isready -q; then
+  rm -f /var/lib/postgresql/15/main/postmaster.pid /var/run/postgresql/.s.PGSQL.5432*
+  pg_ctlcluster 15 main start
+fi
 sql() { runuser -u postgres -- psql -qAt "$@"; }
 [ -n "$(sql -c "SELECT 1 FROM pg_roles WHERE rolname = 'amelia'")" ] || sql -c "CREATE ROLE amelia LOGIN PASSWORD 'ab=cd'"
 [ -n "$(sql -c "SELECT 1 FROM pg_database WHERE datname = 'amelia'")" ] || sql -c "CREATE DATABASE amelia OWNER amelia"
