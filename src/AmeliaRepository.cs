@@ -84,6 +84,7 @@ namespace LANNOLOR.Services.Provider.Amelia
                     _dataSource = dataSource;
                 }
             }
+            if (_dataSource == null) throw new InvalidOperationException("The connection string names no PostGIS or SpatiaLite database.");
 
             // Passing true makes the container get created when the work item has none registered
             // yet.
@@ -96,11 +97,11 @@ namespace LANNOLOR.Services.Provider.Amelia
         }
 
         /// <summary>
-        /// Close must follow a successful Open; _dataSource is unset before that.
+        /// Does nothing before Open has found a database.
         /// </summary>
         public void Close()
         {
-            _dataSource.CloseDatabase();
+            _dataSource?.CloseDatabase();
         }
 
         private IDataSourcePostGIS DataSourcePostGIS(string dbServer, string dbName, int dbPort, string dbUsername, string dbPasswd)
@@ -131,7 +132,7 @@ namespace LANNOLOR.Services.Provider.Amelia
             }
             catch
             {
-                throw new ArgumentException(string.Format("Bad connection string format '{0}'. Connection string must at least contain a database definition (database=<database definition>).", connectionString), "connectionString");
+                throw new ArgumentException("Bad connection string format. Connection string must at least contain a database definition (database=<database definition>).", "connectionString");
             }
 
             ProjectFile = vars.ContainsKey("projectfile") ? vars["projectfile"] : string.Empty;

@@ -123,9 +123,12 @@ public class ProviderTests
     {
         Assert.Throws<ArgumentNullException>(() => new AmeliaFeatureRepository(null));
         Assert.Throws<ArgumentNullException>(() => new AmeliaRepository(null));
-        Assert.Throws<ArgumentException>(() => new AmeliaRepository("dbfilepath"));
+        Assert.DoesNotContain("ab=cd", Assert.Throws<ArgumentException>(() => new AmeliaRepository("password=ab=cd;")).Message);
         Assert.Throws<ArgumentException>(() => new AmeliaRepository("host=a;HOST=b"));
         Assert.Throws<FormatException>(() => new AmeliaRepository("host=localhost").Open());
+        var repository = new AmeliaRepository("database=amelia");
+        Assert.Throws<InvalidOperationException>(repository.Open);
+        repository.Close();
     }
 
     [Fact]
