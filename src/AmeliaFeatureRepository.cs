@@ -159,7 +159,7 @@ namespace LANNOLOR.Services.Provider.Amelia
                     // when it parses and exists in the domain; otherwise the raw value is kept.
                     if (repository.DataTables[tableName].Columns[i].IsDomain)
                     {
-                        var domain = LANNOLOR.Amelia.DataModule.Services.DataTables.Domains.GetDomainForTableColumn(tableName, repository.DataTables[tableName].Columns[i].Field);
+                        var domain = Domains.GetDomainForTableColumn(tableName, repository.DataTables[tableName].Columns[i].Field);
                         int key;
                         if (int.TryParse(data.Data[i], out key) && domain != null && domain.ContainsKey(key))
                         {
